@@ -1,0 +1,49 @@
+using System;
+using System.IO;
+using System.Runtime.Serialization;
+using Calranex.Pulse;
+
+namespace Calranex.Pulse
+{
+    /// <summary>
+    /// Reads UserSettings from a fixed path, falling back to defaults.
+    /// </summary>
+    internal class SettingsFileReader : ISettingsFileReader
+    {
+        private string path;
+        public string Path { get { return path; } }
+
+        public SettingsFileReader(string filePath)
+        {
+            if (filePath == null) throw new ArgumentNullException("filePath");
+            if (filePath == "") throw new ArgumentException("filePath");
+            path = filePath;
+        }
+
+        public UserSettings Read()
+        {
+            FileStream fs = null;
+            try
+            {
+                // FileShare.Read lets other readers open the file at the same time.
+                fs = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read);
+                DataContractSerializer serializer = new DataContractSerializer(typeof(UserSettings));
+                UserSettings settings = (UserSettings)serializer.ReadObject(fs);
+                return settings;
+            }
+            catch (IOException)
+            {
+                return new UserSettings();
+            }
+            catch (SerializationException)
+            {
+                return new UserSettings();
+            }
+            finally
+            {
+                // Closes the stream on every path, including the fallback ones.
+                if (fs != null) fs.Close();
+            }
+        }
+    }
+}

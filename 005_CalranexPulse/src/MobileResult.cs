@@ -1,0 +1,45 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace Calranex.Pulse
+{
+	/// <summary>
+	/// Uses the contract default namespace, unlike TestResult.
+	/// </summary>
+	[DataContract]
+	public class MobileResult
+	{
+		[DataMember]
+		public long Id { get; set; }
+		[DataMember]
+		public Guid UserId { get; set; }
+		[DataMember]
+		public DateTime Date { get; set; }
+		[DataMember]
+		public bool HasImage { get; set; }
+		[DataMember]
+		public string Name { get; set; }
+		[DataMember]
+		public Network NetworkType { get; set; }
+		[DataMember]
+        public TransmissionCategory TransmissionCategory { get; set; }
+		[DataMember]
+		public double Seconds { get; set; }
+		[DataMember]
+		public int Bytes { get; set; }
+		[DataMember]
+		public double? Latitude { get; set; }
+		[DataMember]
+		public double? Longitude { get; set; }
+		[DataMember]
+		public bool Twittered { get; set; }
+		
+		public double kbps
+		{
+			// Bytes * 8 / 1000 is integer arithmetic done before dividing by Seconds. For example,
+			// 1500 bytes in 1 s gives 12000 / 1000 = 12, so it returns 12. A zero duration yields
+			// 0, not infinity.
+			get { return Seconds == 0 ? 0 : Bytes * 8 / 1000 / Seconds; }
+		}
+	}
+}

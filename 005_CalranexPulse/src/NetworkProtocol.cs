@@ -1,0 +1,11 @@
+namespace Calranex.Pulse
+{
+	/// <summary>
+	/// Numeric values are serialized; append only.
+	/// </summary>
+	public enum NetworkProtocol
+	{
+		TCP = 0,
+		UDP
+	}
+}
