@@ -1,6 +1,6 @@
 using System.Reflection;
 
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Calranex.Pulse {
   public static class Container {

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
-using Microsoft.Practices.Unity;
+using Unity;
 using Calranex.Pulse;
 
 namespace Calranex.Pulse
@@ -36,8 +36,8 @@ namespace Calranex.Pulse
         /// </summary>
         public void RegisterServices()
         {
-            Container.Services.RegisterType<ISettingsFileReader, SettingsFileReader>(new Microsoft.Practices.Unity.InjectionConstructor(Container.Configuration.SettingsPath));
-            Container.Services.RegisterType<ISettingsFileWriter, SettingsFileWriter>(new Microsoft.Practices.Unity.InjectionConstructor(Container.Configuration.SettingsPath));
+            Container.Services.RegisterType<ISettingsFileReader, SettingsFileReader>(new Unity.Injection.InjectionConstructor(Container.Configuration.SettingsPath));
+            Container.Services.RegisterType<ISettingsFileWriter, SettingsFileWriter>(new Unity.Injection.InjectionConstructor(Container.Configuration.SettingsPath));
             Container.Services.RegisterType<IUserSettingsStore,  UserSettingsStore>();
         }
     }

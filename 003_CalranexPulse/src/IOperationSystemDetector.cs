@@ -10,18 +10,4 @@ namespace Calranex.Pulse
         /// </summary>
         DeviceType CurrentOperatingSystem { get; }
     }
-
-    /// <summary>
-    /// Defines types of devices the application can run on.
-    /// </summary>
-    public enum DeviceType
-    {
-        /// <summary>
-        /// The values use default numbering, PC 0, Mac 1 and Ipad 2, so reordering them changes
-        /// their numbers.
-        /// </summary>
-        PC,
-        Mac,
-        Ipad
-    }
 }

@@ -477,7 +477,7 @@ namespace Calranex.Pulse
                 {
                     // Only Wi-Fi interfaces are told apart; everything else is reported as
                     // Ethernet.
-                    Network networkType = Network.Ethernet;     // Default to ethernet.
+                    Network networkType = Network.LAN;     // Default to ethernet.
                     NetworkInterface iface;
                     if (devicesExcludedFromMonitoring.TryGetValue(device.IpAddress.ToString(), out iface))
                     {

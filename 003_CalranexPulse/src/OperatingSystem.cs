@@ -7,8 +7,8 @@ namespace Calranex.Pulse
         #region IOperatingSystemDetector Members
 
         /// <summary>
-        /// Maps Windows NT major version 6 to Pc_x64 and 5 to Pc; any other version or platform
-        /// gives Unknown.
+        /// Maps Windows NT major version 6 to Vista and 5 to XP; any other version or platform
+        /// gives Other.
         /// </summary>
         public DeviceType CurrentOperatingSystem
         {
@@ -17,10 +17,10 @@ namespace Calranex.Pulse
                 System.OperatingSystem opSystem = System.Environment.OSVersion;
 
                 if (opSystem.Platform == PlatformID.Win32NT && opSystem.Version.Major == 6)
-                    return DeviceType.Pc_x64;
+                    return DeviceType.Vista;
                 else if (opSystem.Platform == PlatformID.Win32NT && opSystem.Version.Major == 5)
-                    return DeviceType.Pc;
-                return DeviceType.Unknown;
+                    return DeviceType.XP;
+                return DeviceType.Other;
             }
         }
 

@@ -1,6 +1,6 @@
 using Calranex.Pulse.Categories;
 using Calranex.Pulse.Commands;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Calranex.Pulse
 {

@@ -154,12 +154,12 @@ namespace Calranex.Pulse
 #region private methods
 
     /// <summary>
-    /// Messages are written only when minLevel is not None and the level is at or above minLevel.
+    /// Messages are written only when minLevel is not Off and the level is at or above minLevel.
     /// This comparison relies on the LogLevel values being ordered by severity.
     /// </summary>
     private void Log(LogLevel level, string message)
     {
-      if (minLevel != LogLevel.None && level >= minLevel)
+      if (minLevel != LogLevel.Off && level >= minLevel)
       {
         // The timestamp uses a 12-hour clock with AM/PM and no year, for example "03/14 02:05:09
         // PM".

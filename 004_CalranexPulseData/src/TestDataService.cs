@@ -181,7 +181,7 @@ namespace Calranex.Pulse.Data
             // entry per category.
             results.Values = stats.ToArray();
             // Grouping is by category; first supplies the period for the summary, falling back to
-            // Daily if a group were empty.
+            // Day if a group were empty.
             var groups = from v in stats
                          group v by v.Category into g
                          select new { c = g, first = g.FirstOrDefault() };
@@ -191,7 +191,7 @@ namespace Calranex.Pulse.Data
                                 // Averages are cut to whole bytes; for example user bytes 100, 101
                                 // and 102 average 101, while 100 and 101 give 100.
                                 Category = g.c.Key,
-                                Period = (g.first == null) ? DataPeriod.Daily : g.first.Period,
+                                Period = (g.first == null) ? DataPeriod.Day : g.first.Period,
                                 UserAverageBytes = (long)g.c.Average(s => s.UserBytes),
                                 UserHighBytes = g.c.Max(s => s.UserBytes),
                                 UserLowBytes = g.c.Min(s => s.UserBytes),

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
-using Calranex.Pulse.Settings;
+using Calranex.Pulse;
 
 namespace Calranex.Pulse.Commands
 {

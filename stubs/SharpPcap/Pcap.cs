@@ -1,0 +1,106 @@
+// Stand-in for the SharpPcap 2.x capture API that the monitor is written against. It keeps only
+// the members the monitor calls and hands the capture itself on to SharpPcap 6 (libpcap).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using SharpPcap.LibPcap;
+using SharpPcap.Packets;
+
+namespace SharpPcap
+{
+    public static class Pcap
+    {
+        /// <summary>
+        /// Every capture device libpcap finds now, each wrapped anew.
+        /// </summary>
+        public static List<PcapDevice> GetAllDevices()
+        {
+            return LibPcapLiveDeviceList.New().Select(d => new PcapDevice(d)).ToList();
+        }
+    }
+
+    public class PcapDevice
+    {
+        private readonly LibPcapLiveDevice device;
+
+        internal PcapDevice(LibPcapLiveDevice device)
+        {
+            this.device = device;
+            device.OnPacketArrival += device_OnPacketArrival;
+            device.OnCaptureStopped += device_OnCaptureStopped;
+        }
+
+        public event Action<object, Packet> PcapOnPacketArrival;
+        public event Action<object, bool> PcapOnCaptureStopped;
+
+        public string PcapName
+        {
+            get { return device.Name; }
+        }
+
+        public string PcapDescription
+        {
+            get { return device.Description ?? device.Name; }
+        }
+
+        /// <summary>
+        /// The device's first IPv4 address, or null.
+        /// </summary>
+        public IPAddress IpAddress
+        {
+            get
+            {
+                return device.Addresses
+                    .Select(a => a.Addr == null ? null : a.Addr.ipAddress)
+                    .FirstOrDefault(a => a != null && a.AddressFamily == AddressFamily.InterNetwork);
+            }
+        }
+
+        public void PcapOpen(bool promiscuous, int readTimeout)
+        {
+            device.Open(promiscuous ? DeviceModes.Promiscuous : DeviceModes.None, readTimeout);
+        }
+
+        public void PcapStartCapture()
+        {
+            device.StartCapture();
+        }
+
+        /// <summary>
+        /// Waits up to the timeout for the capture thread; stopping raises PcapOnCaptureStopped.
+        /// </summary>
+        public void PcapStopCapture(int timeout)
+        {
+            device.StopCaptureTimeout = TimeSpan.FromMilliseconds(timeout);
+            device.StopCapture();
+        }
+
+        public void PcapClose()
+        {
+            device.Close();
+        }
+
+        private void device_OnPacketArrival(object sender, PacketCapture e)
+        {
+            var handler = PcapOnPacketArrival;
+            if (handler != null)
+            {
+                RawCapture raw = e.GetPacket();
+                // libpcap stamps UTC; the monitor buckets packets by local time.
+                DateTime local = DateTime.SpecifyKind(raw.Timeval.Date, DateTimeKind.Utc).ToLocalTime();
+                handler(this, Packet.Parse((int)raw.LinkLayerType, raw.Data, local));
+            }
+        }
+
+        private void device_OnCaptureStopped(object sender, CaptureStoppedEventStatus status)
+        {
+            var handler = PcapOnCaptureStopped;
+            if (handler != null)
+            {
+                handler(this, status != CaptureStoppedEventStatus.CompletedWithoutError);
+            }
+        }
+    }
+}
