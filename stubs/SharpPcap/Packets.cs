@@ -38,10 +38,10 @@ namespace SharpPcap.Packets
             var ip = packet.Extract<PacketDotNet.IPv4Packet>();
             if (ip == null)
                 return new Packet(bytes, date);
-            var tcp = packet.Extract<PacketDotNet.TcpPacket>();
+            var tcp = ip.PayloadPacket as PacketDotNet.TcpPacket;
             if (tcp != null)
                 return new TCPPacket(bytes, date, ip, tcp);
-            var udp = packet.Extract<PacketDotNet.UdpPacket>();
+            var udp = ip.PayloadPacket as PacketDotNet.UdpPacket;
             if (udp != null)
                 return new UDPPacket(bytes, date, ip, udp);
             return new IPPacket(bytes, date, ip);
