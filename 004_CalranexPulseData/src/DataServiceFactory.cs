@@ -11,9 +11,9 @@ namespace Calranex.Pulse.Data
         ///<returns>A data service.</returns>
         public static IDataService GetDataService()
         {
-            // Always returns the live web implementation with a fixed service address; the test
-            // service is never returned here.
-            return new WebDataService("http://203.0.113.10/Service.svc");
+            // Always returns the live web implementation; the test service is never returned here.
+            // The fixed service address stands unless PULSE_SERVICE_URL names another one.
+            return new WebDataService(System.Environment.GetEnvironmentVariable("PULSE_SERVICE_URL") ?? "http://203.0.113.10/Service.svc");
         }
     }
 }

@@ -29,8 +29,12 @@ namespace Calranex.Pulse.WebService
         [WebInvoke]
 		TestResultResponse UploadTestResults( TestResult[] results );
 
+		/// <summary>
+		/// The UriTemplate is the address .NET uses anyway; with it, Mono's client sends the
+		/// request as the body instead of failing to put it in the query string.
+		/// </summary>
 		[OperationContract]
-        [WebInvoke]
+        [WebInvoke(UriTemplate = "GetDailyTestResults")]
 		TestResult[] GetDailyTestResults(DailyTestResultRequest resultRequest);
 
 		[OperationContract]
@@ -115,8 +119,12 @@ namespace Calranex.Pulse.WebService
         [WebInvoke]
 		int GetPCUserCount();
 
+		/// <summary>
+		/// The UriTemplate is the address .NET uses anyway; with it, Mono's client sends the array
+		/// as the body instead of failing to put it in the query string.
+		/// </summary>
 		[OperationContract]
-        [WebInvoke]
+        [WebInvoke(UriTemplate = "UploadPCTestResults")]
 		TestResultResponse UploadPCTestResults( TestResultPC[] results );
 
 		/// <summary>
