@@ -12,7 +12,8 @@ namespace Calranex.Pulse.Tests
 {
     /// <summary>
     /// Runs the web service stand-in on a free loopback port and points the data library at it
-    /// (PULSE_SERVICE_URL) before anything builds a data service.
+    /// (PULSE_SERVICE_URL) before anything builds a data service. Every test that uses the
+    /// container is in its collection, so the container is built after this.
     /// </summary>
     public class StandIn : IDisposable
     {
@@ -23,6 +24,8 @@ namespace Calranex.Pulse.Tests
         public StandIn()
         {
             Environment.SetEnvironmentVariable("PULSE_SERVICE_URL", Url);
+            // The event logger writes here; the folder is Mono's stand-in for the event log.
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Path.GetTempPath(), "pulse-tests-eventlog"));
             Start();
         }
 

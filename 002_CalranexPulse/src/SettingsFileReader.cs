@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.Serialization;
+using System.Xml;
 using Calranex.Pulse;
 
 namespace Calranex.Pulse
@@ -37,6 +38,11 @@ namespace Calranex.Pulse
             }
             catch (SerializationException)
             {
+                return new UserSettings();
+            }
+            catch (XmlException)
+            {
+                // An empty or broken file, such as the one created before the first save.
                 return new UserSettings();
             }
             finally

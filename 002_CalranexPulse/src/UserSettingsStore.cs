@@ -40,7 +40,9 @@ namespace Calranex.Pulse
             const string USER_ID_KEY = "UserID";
             // Opening Software under LocalMachine for writing needs rights to that hive.
             RegistryKey key = Registry.LocalMachine.OpenSubKey("Software", true);
-            if (key.GetSubKeyNames().Contains(PULSE_SOFTWARE_KEY))
+            // Key names are compared without case, as the registry does; Mono lists them in lower
+            // case.
+            if (key.GetSubKeyNames().Contains(PULSE_SOFTWARE_KEY, StringComparer.OrdinalIgnoreCase))
             {
                 key = key.OpenSubKey(PULSE_SOFTWARE_KEY);
                 string userId = key.GetValue(USER_ID_KEY) as string;
@@ -76,9 +78,9 @@ namespace Calranex.Pulse
             const string PULSE_SOFTWARE_KEY = "Calranex Pulse VNI";
             const string USER_ID_KEY = "UserID";
             RegistryKey key = Registry.LocalMachine.OpenSubKey("Software", true);
-            // When the key does not exist yet, the user id is written whether or not the
-            // configuration has one.
-            if ( !key.GetSubKeyNames().Contains(PULSE_SOFTWARE_KEY))
+            // The user id is written only once the configuration has one; the first write creates
+            // the key.
+            if ( !key.GetSubKeyNames().Contains(PULSE_SOFTWARE_KEY, StringComparer.OrdinalIgnoreCase) && config.HasValue("UserId"))
             {
                 RegistryKey newKey = key.CreateSubKey(PULSE_SOFTWARE_KEY);
                 newKey.SetValue(USER_ID_KEY, config.UserId);

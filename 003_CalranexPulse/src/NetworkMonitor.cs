@@ -439,6 +439,7 @@ namespace Calranex.Pulse
         {
             timerThreadCheck.Start();
             timerReportResults.Start();
+            processes.Start();
 
         }
 
@@ -446,6 +447,7 @@ namespace Calranex.Pulse
         {
             timerThreadCheck.Stop();
             timerReportResults.Stop();
+            processes.Stop();
         }
 
         private IEnumerable<DeviceMonitor> FindDevices()
@@ -607,7 +609,8 @@ namespace Calranex.Pulse
                     Container.Configuration.UserId = dataService.CreateUserId(OpSys);
                     settingsStore.Save(Container.Configuration);
                 }
-                catch (System.ServiceModel.CommunicationException ex)
+                // Mono's client reports a refused connection as a WebException.
+                catch (Exception ex) when (ex is System.ServiceModel.CommunicationException || ex is WebException)
                 {
                     log.LogError("Calranex VNI PC Pulse encountered an error when starting the monitor", ex);
                     // Sets the status directly without tearing anything down, because capture has

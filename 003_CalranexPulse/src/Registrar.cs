@@ -1,5 +1,6 @@
 using Calranex.Pulse.Categories;
 using Calranex.Pulse.Commands;
+using Calranex.Pulse.Data;
 using Unity;
 
 namespace Calranex.Pulse
@@ -27,6 +28,11 @@ namespace Calranex.Pulse
         .RegisterInstance<ISelfMonitor>(new SelfMonitor())
         .RegisterType<ICommandProvider, SettingsFileCommandProvider>()
         .RegisterType<ICommandRunner, CommandRunner>();
+
+      // One logger, to the log file and the event log, and one data service serve every service.
+      Container.Services
+        .RegisterInstance<ILogger>(new ComboLogger(new ILogger[] { new TraceLogger(true), new EventLogger("Calranex VNI Pulse") }))
+        .RegisterInstance<IDataService>(DataServiceFactory.GetDataService());
     }
   }
 }

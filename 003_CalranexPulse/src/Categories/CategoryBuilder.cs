@@ -51,7 +51,8 @@ namespace Calranex.Pulse.Categories
             {
                 dataCategories = service.GetDataCategories(lastUpdated);
             }
-            catch (CommunicationException ex)
+            // Mono's client reports a refused connection as a WebException.
+            catch (Exception ex) when (ex is CommunicationException || ex is WebException)
             {
                 log.LogWarning("Failed to connect to web service when retrieving data categories", ex);
             }

@@ -1,0 +1,214 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Calranex.Pulse.Commands;
+using Microsoft.Win32;
+using Unity;
+using Unity.Resolution;
+using Xunit;
+
+namespace Calranex.Pulse.Tests
+{
+    /// <summary>
+    /// A self monitor the test fires by hand.
+    /// </summary>
+    class ManualSelfMonitor : ISelfMonitor
+    {
+        public event EventHandler<ResourceMonitorEventArgs> HighMemoryUsage;
+        public event EventHandler<ResourceMonitorEventArgs> HighProcesserUsage;
+        public int MaxCPUPercent { get; set; }
+        public int MaxMemoryMb { get; set; }
+        public void Start() { }
+        public void Stop() { }
+        public void RaiseHighMemory() { HighMemoryUsage(this, new ResourceMonitorEventArgs(1, 999)); }
+        public void RaiseHighProcessor() { HighProcesserUsage(this, new ResourceMonitorEventArgs(99, 1)); }
+    }
+
+    [Collection("StandIn")]
+    public class MonitorTests
+    {
+        readonly StandIn standIn;
+
+        public MonitorTests(StandIn standIn)
+        {
+            this.standIn = standIn;
+        }
+
+        internal static IUnityContainer Services
+        {
+            get
+            {
+                Container.AddServices(typeof(IUserSettingsStore).Assembly);
+                Container.AddServices(typeof(INetworkMonitor).Assembly);
+                return Container.Services;
+            }
+        }
+
+        internal static string Beside(string file)
+        {
+            return Path.Combine(Path.GetDirectoryName(typeof(INetworkMonitor).Assembly.Location), file);
+        }
+
+        /// <summary>
+        /// No settings file, no stored user id, no cached categories or results.
+        /// </summary>
+        internal static void CleanSettings()
+        {
+            var reader = Services.Resolve<ISettingsFileReader>();
+            File.Delete(reader.Path);
+            Registry.LocalMachine.OpenSubKey("Software", true).DeleteSubKeyTree("Calranex Pulse VNI", false);
+            File.Delete(Beside("Categories.bin"));
+            File.Delete(Beside("Results.bin"));
+            Container.Configuration.Clear();
+        }
+
+        internal static bool WaitFor(Func<bool> condition, int seconds = 30)
+        {
+            for (var clock = Stopwatch.StartNew(); clock.Elapsed.TotalSeconds < seconds; Thread.Sleep(100))
+            {
+                if (condition())
+                    return true;
+            }
+            return condition();
+        }
+
+        static string StoredUserId()
+        {
+            var key = Registry.LocalMachine.OpenSubKey("Software").OpenSubKey("Calranex Pulse VNI");
+            return key == null ? null : key.GetValue("UserID") as string;
+        }
+
+        [Fact]
+        public void StartsOnACleanMachineAndStopsWithItsSettingsSaved()
+        {
+            CleanSettings();
+            INetworkMonitor monitor = Services.Resolve<INetworkMonitor>();
+            Assert.Equal(NetworkMonitorStatus.Stopped, monitor.Status);
+
+            monitor.Start();
+            Assert.True(WaitFor(() => monitor.Status == NetworkMonitorStatus.Running || monitor.Status == NetworkMonitorStatus.WaitingForDevices));
+            Assert.Equal(Container.Configuration.UserId.ToString(), StoredUserId());
+            Assert.True(File.Exists(Beside("Categories.bin")));
+
+            Container.Configuration.IntroShown = true;
+            monitor.Stop();
+            Assert.Equal(NetworkMonitorStatus.Stopped, monitor.Status);
+            Assert.True(Services.Resolve<ISettingsFileReader>().Read().IntroShown);
+        }
+
+        [Fact]
+        public void WaitsForTheNetworkWhileTheServiceIsDown()
+        {
+            CleanSettings();
+            INetworkMonitor monitor = Services.Resolve<INetworkMonitor>();
+            standIn.Stop();
+            try
+            {
+                monitor.Start();
+                Assert.True(WaitFor(() => monitor.Status == NetworkMonitorStatus.WaitingForNetwork));
+                Assert.Null(StoredUserId());
+            }
+            finally
+            {
+                standIn.Start();
+            }
+            monitor.Stop();
+            Assert.Equal(NetworkMonitorStatus.Stopped, monitor.Status);
+        }
+
+        [Fact]
+        public void HighResourceUsePausesTheMonitor()
+        {
+            CleanSettings();
+            var self = new ManualSelfMonitor();
+            INetworkMonitor monitor = Services.Resolve<INetworkMonitor>(new DependencyOverride<ISelfMonitor>(self));
+            monitor.Start();
+            Assert.True(WaitFor(() => monitor.Status == NetworkMonitorStatus.Running || monitor.Status == NetworkMonitorStatus.WaitingForDevices));
+            self.RaiseHighMemory();
+            Assert.Equal(NetworkMonitorStatus.WaitingForResume, monitor.Status);
+            monitor.Stop();
+            monitor.Start();
+            Assert.True(WaitFor(() => monitor.Status == NetworkMonitorStatus.Running || monitor.Status == NetworkMonitorStatus.WaitingForDevices));
+            self.RaiseHighProcessor();
+            Assert.Equal(NetworkMonitorStatus.WaitingForResume, monitor.Status);
+            monitor.Stop();
+        }
+
+        [Fact]
+        public void SettingsKeepEveryFieldAndTheUserId()
+        {
+            CleanSettings();
+            var store = Services.Resolve<IUserSettingsStore>();
+            var id = Guid.NewGuid();
+            var saved = new Configuration { ThrottlingEnabled = true, MaxMemoryMb = 99, MaxCPUPercent = 42, LogLevel = 3, LogPath = "/tmp/x.log", IntroShown = true, UserId = id };
+            store.Save(saved);
+            var loaded = new Configuration();
+            store.Load(loaded);
+            foreach (var name in new[] { "ThrottlingEnabled", "MaxMemoryMb", "MaxCPUPercent", "LogLevel", "LogPath", "IntroShown", "UserId" })
+                Assert.Equal(saved[name], loaded[name]);
+            Assert.Equal(id.ToString(), StoredUserId());
+
+            var path = Services.Resolve<ISettingsFileReader>().Path;
+            foreach (var content in new[] { "", "<UserSettings><broken" })
+            {
+                File.WriteAllText(path, content);
+                var defaults = new Configuration();
+                store.Load(defaults);
+                Assert.Equal(125, defaults.MaxMemoryMb);
+                Assert.Equal(80, defaults.MaxCPUPercent);
+                Assert.Null(defaults.LogPath);
+                Assert.Equal(id, defaults.UserId);
+            }
+        }
+
+        [Fact]
+        public void ASettingsFileChangeRunsTheCommandsOnlyWhileStarted()
+        {
+            CleanSettings();
+            var runner = Services.Resolve<ICommandRunner>();
+            var writer = Services.Resolve<ISettingsFileWriter>();
+            var log = Services.Resolve<ILogger>();
+            var self = Services.Resolve<ISelfMonitor>();
+
+            runner.Start();
+            writer.Write(new UserSettings { MaxMemoryMb = 321, MaxCPUPercent = 55, LogLevel = 4 });
+            Assert.True(WaitFor(() => Container.Configuration.HasValue("MaxMemoryMb") && Container.Configuration.MaxMemoryMb == 321));
+            Assert.True(WaitFor(() => log.Level == LogLevel.Error && self.MaxMemoryMb == 321 && self.MaxCPUPercent == 55));
+
+            runner.Stop();
+            writer.Write(new UserSettings { MaxMemoryMb = 456, LogLevel = 1 });
+            Assert.False(WaitFor(() => Container.Configuration.MaxMemoryMb != 321 || log.Level != LogLevel.Error || self.MaxMemoryMb != 321, 3));
+            log.Level = LogLevel.Off;
+        }
+
+        [Fact]
+        public void ProcessMonitorFindsTheOwnerOfALocalEndpoint()
+        {
+            var listener = new TcpListener(IPAddress.Parse("127.0.0.2"), 0);
+            listener.Start();
+            var local = (IPEndPoint)listener.LocalEndpoint;
+            using (var client = new TcpClient("127.0.0.2", local.Port))
+            using (var accepted = listener.AcceptTcpClient())
+            {
+                var processes = Services.Resolve<IProcessMonitor>();
+                processes.Start();
+                try
+                {
+                    Assert.True(WaitFor(() => processes.GetRunningProcess(local) != null, 10));
+                    ProcessInfo info = processes.GetRunningProcess(local);
+                    Assert.Equal(Process.GetCurrentProcess().ProcessName, info.Name);
+                    Assert.Equal(Process.GetCurrentProcess().Id, info.Id);
+                }
+                finally
+                {
+                    processes.Stop();
+                    listener.Stop();
+                }
+            }
+        }
+    }
+}
