@@ -24,22 +24,22 @@ namespace Calranex.Pulse.Tests
             Guid me = service.CreateUserId(DeviceType.Vista), other = service.CreateUserId(DeviceType.XP);
             Assert.NotEqual(me, other);
 
-            Assert.True(service.UploadTestResults(new[] { Result(me, TransmissionCategory.Gaming, 600), Result(me, TransmissionCategory.Gaming, 1200, 1) }).RequestSuccessful);
-            Assert.True(service.UploadTestResults(new[] { Result(other, TransmissionCategory.Gaming, 1000) }).RequestSuccessful);
+            Assert.True(service.UploadTestResults(new[] { Result(me, TransmissionCategory.Collaboration, 600), Result(me, TransmissionCategory.Collaboration, 1200, 1) }).RequestSuccessful);
+            Assert.True(service.UploadTestResults(new[] { Result(other, TransmissionCategory.Collaboration, 1000) }).RequestSuccessful);
 
             Statistics stats = service.GetStatistics(me, DataScale.Daily, DateTime.Now);
-            CategoryStatistics hour = stats.Values.Single(v => v.Category == TransmissionCategory.Gaming);
+            CategoryStatistics hour = stats.Values.Single(v => v.Category == TransmissionCategory.Collaboration);
             Assert.Equal(DataPeriod.Hour, hour.Period);
             Assert.Equal(1800, hour.UserBytes);
             Assert.Equal(2800, hour.WorldBytes);
             Assert.Equal(1400, hour.WorldAverageBytes);
-            Assert.Equal(1800, stats.Summaries.Single(s => s.Category == TransmissionCategory.Gaming).UserAverageBytes);
+            Assert.Equal(1800, stats.Summaries.Single(s => s.Category == TransmissionCategory.Collaboration).UserAverageBytes);
 
             TestResult[] daily = service.GetDailyTestResults(new DailyTestResultRequest { UserID = me, NumberOfDays = 1 });
             Assert.Equal(new long[] { 600, 1200 }, daily.Select(r => r.DataBytes).OrderBy(b => b).ToArray());
             Assert.All(daily, r => Assert.Equal(DeviceType.Vista, r.Device));
 
-            BandwidthStatistics mine = service.GetPCBandwidthStatistics(me).Single(b => !b.GlobalStatistics && b.Category == TransmissionCategory.Gaming);
+            BandwidthStatistics mine = service.GetPCBandwidthStatistics(me).Single(b => !b.GlobalStatistics && b.Category == TransmissionCategory.Collaboration);
             Assert.Equal(900, mine.AverageBytes);
             Assert.Equal(1200 * 8 / 1000.0 / 60, mine.MaximumkBPS, 6);
             Assert.Equal(2, mine.TestCount);

@@ -38,12 +38,24 @@ namespace Calranex.Pulse.Tests
             this.standIn = standIn;
         }
 
+        static bool providerShared;
+
+        /// <summary>
+        /// The program's container. The program builds one monitor and so one settings file
+        /// watcher; the tests build many monitors, so they share one watcher, lest several read the
+        /// file while another test writes it.
+        /// </summary>
         internal static IUnityContainer Services
         {
             get
             {
                 Container.AddServices(typeof(IUserSettingsStore).Assembly);
                 Container.AddServices(typeof(INetworkMonitor).Assembly);
+                if (!providerShared)
+                {
+                    providerShared = true;
+                    Container.Services.RegisterInstance(Container.Services.Resolve<ICommandProvider>());
+                }
                 return Container.Services;
             }
         }

@@ -32,7 +32,9 @@ namespace Calranex.Pulse
                 UserSettings settings = (UserSettings)serializer.ReadObject(fs);
                 return settings;
             }
-            catch (IOException)
+            // A missing file gives the defaults; a file that a writer still holds throws, so the
+            // caller can try again.
+            catch (IOException) when (!File.Exists(path))
             {
                 return new UserSettings();
             }

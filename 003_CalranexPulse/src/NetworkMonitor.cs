@@ -330,6 +330,8 @@ namespace Calranex.Pulse
                 this.SaveResults();
 
                 StopTimers();
+                // A pending restart after a pause must not start a stopped monitor again.
+                timerResourceMonitorRestart.Stop();
                 cpuMonitor.Stop();
                 SaveSettings();
                 //update state

@@ -58,9 +58,18 @@ namespace SharpPcap
             }
         }
 
+        /// <summary>
+        /// Opens in immediate mode, so each packet is handed on as it arrives rather than when
+        /// libpcap's buffer fills.
+        /// </summary>
         public void PcapOpen(bool promiscuous, int readTimeout)
         {
-            device.Open(promiscuous ? DeviceModes.Promiscuous : DeviceModes.None, readTimeout);
+            device.Open(new DeviceConfiguration
+            {
+                Mode = promiscuous ? DeviceModes.Promiscuous : DeviceModes.None,
+                ReadTimeout = readTimeout,
+                Immediate = true
+            });
         }
 
         public void PcapStartCapture()
@@ -69,12 +78,14 @@ namespace SharpPcap
         }
 
         /// <summary>
-        /// Waits up to the timeout for the capture thread; stopping raises PcapOnCaptureStopped.
+        /// Waits up to the timeout for the capture thread, then raises PcapOnCaptureStopped before
+        /// it returns.
         /// </summary>
         public void PcapStopCapture(int timeout)
         {
             device.StopCaptureTimeout = TimeSpan.FromMilliseconds(timeout);
             device.StopCapture();
+            OnCaptureStopped(false);
         }
 
         public void PcapClose()
@@ -94,12 +105,23 @@ namespace SharpPcap
             }
         }
 
+        /// <summary>
+        /// A capture that ends on an error reports it; a requested stop reports from PcapStopCapture.
+        /// </summary>
         private void device_OnCaptureStopped(object sender, CaptureStoppedEventStatus status)
+        {
+            if (status != CaptureStoppedEventStatus.CompletedWithoutError)
+            {
+                OnCaptureStopped(true);
+            }
+        }
+
+        private void OnCaptureStopped(bool error)
         {
             var handler = PcapOnCaptureStopped;
             if (handler != null)
             {
-                handler(this, status != CaptureStoppedEventStatus.CompletedWithoutError);
+                handler(this, error);
             }
         }
     }
