@@ -154,12 +154,8 @@ namespace Calranex.Pulse.Tests
             Process service = null, program = null;
             try
             {
-                Assert.Equal(0, TestHost.Run("ip", "netns add pulse-lone"));
-                Assert.Equal(0, TestHost.Run("ip", "link add pulse2 type veth peer name pulse3 netns pulse-lone"));
-                Assert.Equal(0, TestHost.Run("ip", "link set pulse2 up"));
-                Assert.Equal(0, TestHost.Run("ip", "netns exec pulse-lone ip addr add 198.51.100.200/24 dev pulse3"));
-                Assert.Equal(0, TestHost.Run("ip", "netns exec pulse-lone ip link set lo up"));
-                Assert.Equal(0, TestHost.Run("ip", "netns exec pulse-lone ip link set pulse3 up"));
+                TestHost.Run("bash", "testhost.sh lone-down");
+                Assert.Equal(0, TestHost.Run("bash", "testhost.sh lone-up"));
 
                 service = Process.Start(new ProcessStartInfo("ip", "netns exec pulse-lone mono PulseService.exe 127.0.0.1 8731") { UseShellExecute = false, WorkingDirectory = folder, RedirectStandardOutput = true });
                 Assert.Contains("listening", service.StandardOutput.ReadLine());
@@ -187,7 +183,7 @@ namespace Calranex.Pulse.Tests
                     if (process != null && !process.HasExited)
                         process.Kill();
                 }
-                TestHost.Run("ip", "netns del pulse-lone");
+                TestHost.Run("bash", "testhost.sh lone-down");
                 Directory.Delete(folder, true);
             }
         }

@@ -5,6 +5,9 @@
 #   testhost.sh traffic   a video, a burst of game traffic and a slow download by curl
 #   testhost.sh udp       the burst of game traffic alone
 #   testhost.sh down      removes the host and its server
+#   testhost.sh lone-up   a namespace pulse-lone whose only device is pulse3 (198.51.100.200), for
+#                         a monitor that runs there beside its own stand-in
+#   testhost.sh lone-down removes it
 set -eu
 NS=pulse-host HOST_IP=198.51.100.1 NS_IP=198.51.100.2
 in_ns() { ip netns exec "$NS" "$@"; }
@@ -60,5 +63,18 @@ down)
   ip netns pids "$NS" 2>/dev/null | xargs -r kill
   ip netns del "$NS" 2>/dev/null || true
   ip link del pulse0 2>/dev/null || true
+  ;;
+lone-up)
+  ip netns add pulse-lone
+  ip link add pulse2 type veth peer name pulse3 netns pulse-lone
+  ip link set pulse2 up
+  ip netns exec pulse-lone ip addr add 198.51.100.200/24 dev pulse3
+  ip netns exec pulse-lone ip link set lo up
+  ip netns exec pulse-lone ip link set pulse3 up
+  ;;
+lone-down)
+  ip netns pids pulse-lone 2>/dev/null | xargs -r kill
+  ip netns del pulse-lone 2>/dev/null || true
+  ip link del pulse2 2>/dev/null || true
   ;;
 esac
