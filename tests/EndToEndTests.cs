@@ -88,7 +88,7 @@ namespace Calranex.Pulse.Tests
             Assert.True(MonitorTests.WaitFor(() => monitor.ClassifiedBytes >= 300000 + 20840 + 50000));
 
             // The results are collected every minute, then reported.
-            Thread.Sleep(TimeSpan.FromSeconds(62) - started.Elapsed);
+            Thread.Sleep(Math.Max(0, 62000 - (int)started.ElapsedMilliseconds));
             monitor.ReportResults();
             long video = Bytes(user, TransmissionCategory.Video), download = Bytes(user, TransmissionCategory.FileSharing);
             Assert.InRange(video, 300000, 320000);
