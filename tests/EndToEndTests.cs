@@ -55,7 +55,7 @@ namespace Calranex.Pulse.Tests
 
         static string Log()
         {
-            return Log(Path.GetDirectoryName(MonitorTests.Beside("x")));
+            return Log(Path.GetDirectoryName(typeof(INetworkMonitor).Assembly.Location));
         }
 
         static long Bytes(Guid user, TransmissionCategory category)
@@ -149,7 +149,9 @@ namespace Calranex.Pulse.Tests
             foreach (var file in Directory.GetFiles(here).Where(f => !f.EndsWith(".log") && !f.EndsWith(".bin")))
                 File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
             MonitorTests.CleanSettings();
-            MonitorTests.Services.Resolve<ISettingsFileWriter>().Write(new UserSettings { LogLevel = 2 });
+            // A stored user id: this test is about the network, not the first start.
+            var settings = new Configuration { LogLevel = 2, UserId = Guid.NewGuid() };
+            MonitorTests.Services.Resolve<IUserSettingsStore>().Save(settings);
 
             Process service = null, program = null;
             try
@@ -165,12 +167,12 @@ namespace Calranex.Pulse.Tests
                 start.EnvironmentVariables["PULSE_SERVICE_URL"] = "http://127.0.0.1:8731/Service.svc";
                 program = Process.Start(start);
                 Func<int> running = () => Regex.Matches(Log(folder), "now Running\\.").Count;
-                Assert.True(MonitorTests.WaitFor(() => running() == 1, 60));
+                Assert.True(MonitorTests.WaitFor(() => running() == 1, 60), Log(folder));
 
                 Assert.Equal(0, TestHost.Run("ip", "netns exec pulse-lone ip link set pulse3 down"));
-                Assert.True(MonitorTests.WaitFor(() => Log(folder).Contains("now WaitingForNetwork."), 90));
+                Assert.True(MonitorTests.WaitFor(() => Log(folder).Contains("now WaitingForNetwork."), 90), Log(folder));
                 Assert.Equal(0, TestHost.Run("ip", "netns exec pulse-lone ip link set pulse3 up"));
-                Assert.True(MonitorTests.WaitFor(() => running() == 2, 90));
+                Assert.True(MonitorTests.WaitFor(() => running() == 2, 90), Log(folder));
 
                 program.StandardInput.WriteLine();
                 Assert.True(program.WaitForExit(60000));

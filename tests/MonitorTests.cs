@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using Calranex.Pulse.Commands;
 using Microsoft.Win32;
@@ -38,12 +39,12 @@ namespace Calranex.Pulse.Tests
             this.standIn = standIn;
         }
 
-        static bool providerShared;
+        static ICommandProvider provider;
 
         /// <summary>
-        /// The program's container. The program builds one monitor and so one settings file
-        /// watcher; the tests build many monitors, so they share one watcher, lest several read the
-        /// file while another test writes it.
+        /// The program's container. The program has one monitor and so one settings watcher; the
+        /// tests build many monitors and write the settings themselves, so they share one watcher
+        /// and turn it on only where they test it (Mono refuses a write while the watcher reads).
         /// </summary>
         internal static IUnityContainer Services
         {
@@ -51,13 +52,20 @@ namespace Calranex.Pulse.Tests
             {
                 Container.AddServices(typeof(IUserSettingsStore).Assembly);
                 Container.AddServices(typeof(INetworkMonitor).Assembly);
-                if (!providerShared)
+                if (provider == null)
                 {
-                    providerShared = true;
-                    Container.Services.RegisterInstance(Container.Services.Resolve<ICommandProvider>());
+                    provider = Container.Services.Resolve<ICommandProvider>();
+                    Container.Services.RegisterInstance(provider);
+                    Watch(false);
                 }
                 return Container.Services;
             }
+        }
+
+        static void Watch(bool on)
+        {
+            var watcher = (FileSystemWatcher)typeof(SettingsFileCommandProvider).GetField("watcher", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(provider);
+            watcher.EnableRaisingEvents = on;
         }
 
         internal static string Beside(string file)
@@ -186,6 +194,7 @@ namespace Calranex.Pulse.Tests
             var log = Services.Resolve<ILogger>();
             var self = Services.Resolve<ISelfMonitor>();
 
+            Watch(true);
             runner.Start();
             writer.Write(new UserSettings { MaxMemoryMb = 321, MaxCPUPercent = 55, LogLevel = 4 });
             Assert.True(WaitFor(() => Container.Configuration.HasValue("MaxMemoryMb") && Container.Configuration.MaxMemoryMb == 321));
@@ -194,6 +203,7 @@ namespace Calranex.Pulse.Tests
             runner.Stop();
             writer.Write(new UserSettings { MaxMemoryMb = 456, LogLevel = 1 });
             Assert.False(WaitFor(() => Container.Configuration.MaxMemoryMb != 321 || log.Level != LogLevel.Error || self.MaxMemoryMb != 321, 3));
+            Watch(false);
             log.Level = LogLevel.Off;
         }
 
