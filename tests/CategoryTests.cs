@@ -42,7 +42,7 @@ namespace Calranex.Pulse.Tests
         /// Builds the categories the way the monitor does: the service (here the file-less test
         /// service) gives none, so the cache is used.
         /// </summary>
-        static IPacketCategory Build(DataCategory category)
+        internal static IPacketCategory Build(DataCategory category)
         {
             var builder = new CategoryBuilder(new TestDataService(), new FixedStore(new[] { category }), new ProcessMonitor(), new TraceLogger(false));
             return builder.GetCategories().Single();
@@ -157,6 +157,7 @@ namespace Calranex.Pulse.Tests
             Feed(video, Frames.Tcp(Server, 80, Me, 5001, 1, 21, Frames.Ack, Http("200 OK", "video/mp4"), Minute));
             Feed(video, Frames.Tcp(Server, 80, Me, 5001, 2, 21, Frames.Ack | Frames.Fin, "", Minute.AddSeconds(1)));
             Feed(video, Frames.Tcp(Server, 80, Me, 5002, 1, 22, Frames.Ack, Http("200 OK", "video/mp4"), Minute));
+            Assert.Equal(2 * (40 + Http("200 OK", "video/mp4").Length) + 40, video.Accumulator.TotalBytes);
 
             var completed = video.Accumulator.GetResults(false).ToArray();
             Assert.Single(completed);
@@ -165,6 +166,27 @@ namespace Calranex.Pulse.Tests
 
             Assert.Single(video.Accumulator.GetResults(true));
             Assert.Empty(video.Accumulator.GetResults(true));
+        }
+
+        [Fact]
+        public void TotalsCanBeReadWhilePacketsArrive()
+        {
+            var video = Build(Cat("Video", TransmissionCategory.Video, contentTypes: new[] { "video/mp4" }));
+            var ssh = Build(Cat("Ssh", TransmissionCategory.Other, ports: new[] { new PortRange { Protocol = "TCP", Lowest = 22, Highest = 22 } }));
+            var adding = new System.Threading.Thread(() =>
+            {
+                for (int i = 0; i < 5000; i++)
+                {
+                    Feed(video, Frames.Tcp(Server, 80, Me, 5000, 1, (uint)(100 + i), Frames.Ack, Http("200 OK", "video/mp4"), Minute));
+                    Feed(ssh, Frames.Tcp(Server, 22, Me, 5000, 1, 1, Frames.Ack, "a", Minute.AddMinutes(i)));
+                }
+            });
+            adding.Start();
+            while (adding.IsAlive)
+            {
+                Assert.True(video.Accumulator.TotalBytes >= 0 && ssh.Accumulator.TotalBytes >= 0);
+            }
+            Assert.Equal(5000 * 41, ssh.Accumulator.TotalBytes);
         }
     }
 }

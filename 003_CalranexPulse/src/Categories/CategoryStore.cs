@@ -80,13 +80,15 @@ namespace Calranex.Pulse.Categories
                 Directory.CreateDirectory(categoryFolder);
             }
 
-            // File.Create overwrites any earlier file, and the stored date is UTC. The cached
-            // categories and lastUpdated keep the values from an earlier Load.
+            // File.Create overwrites any earlier file, and the stored date is UTC. The caches are
+            // emptied, so the next Load reads what is saved here.
             using (FileStream s = File.Create(GetCategoryFilePath()))
             {
                 DataContractSerializer f = new DataContractSerializer(typeof(KeyValuePair<DateTime, List<DataCategory>>));
                 f.WriteObject(s, new KeyValuePair<DateTime, List<DataCategory>>(DateTime.UtcNow, categories == null ? null : new List<DataCategory>(categories)));
             }
+            this.categories = null;
+            lastUpdated = null;
         }
 
         string GetCategoryFilePath()

@@ -34,9 +34,8 @@ namespace Calranex.Pulse.Categories
 
     public long TotalBytes
     {
-      // This reads the dictionary without the lock, so a concurrent Add or timer sweep can make it
-      // throw.
-      get { return sessions.Values.Sum(s => s.TotalBytes); }
+      // Read under the lock, as Add and the timer sweep change the dictionary on other threads.
+      get { lock (guard) { return sessions.Values.Sum(s => s.TotalBytes); } }
     }
 
     public void Add(Packet p)
@@ -145,7 +144,8 @@ namespace Calranex.Pulse.Categories
 
       public Session()
       {
-        started = LastUpdated = DateTime.UtcNow;
+        // Local time, as the timer sweep compares LastUpdated with local time.
+        started = LastUpdated = DateTime.Now;
       }
 
       public bool Completed 
@@ -183,6 +183,7 @@ namespace Calranex.Pulse.Categories
           resultsByMinute[truncatedDate] = new TestResultPC { Date = truncatedDate, Seconds = 60 };
 
         resultsByMinute[truncatedDate].DataBytes += byteCount;
+        TotalBytes += byteCount;
         
       }
     }

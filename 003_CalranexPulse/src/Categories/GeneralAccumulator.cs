@@ -30,14 +30,16 @@ namespace Calranex.Pulse.Categories
         }
 
         /// <summary>
-        /// Reads the buckets without taking the lock, so it can race with Add or GetResults on
-        /// another thread.
+        /// Reads the buckets under the lock, as Add and GetResults may run on another thread.
         /// </summary>
         public long TotalBytes
         {
             get
             {
-                return resultsByMinute.Values.Sum(r => r.DataBytes);
+                lock (guard)
+                {
+                    return resultsByMinute.Values.Sum(r => r.DataBytes);
+                }
             }
         }
 
