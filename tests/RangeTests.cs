@@ -27,8 +27,10 @@ namespace Calranex.Pulse.Tests
 
             var ranges = new IPAddressRangeCollection();
             Assert.False(ranges.Contains(IPAddress.Parse("10.0.0.1")));
+            ranges.Add(v6);
             ranges.Add(IPAddress.Parse("10.0.0.1"));
             Assert.True(ranges.Contains(IPAddress.Parse("10.0.0.1")));
+            Assert.False(ranges.Contains(IPAddress.Parse("10.0.0.2")));
         }
 
         [Fact]

@@ -65,13 +65,14 @@ namespace Calranex.Pulse
 
         /// <summary>
         /// True when any range contains the address; an empty collection always gives false.
+        /// Ranges of the other address family are passed over.
         /// </summary>
         public bool Contains(IPAddress address)
         {
             if (address == null)
                 throw new ArgumentNullException("address");
 
-            return list.Any(r => r.Contains(address));
+            return list.Any(r => r.From.AddressFamily == address.AddressFamily && r.Contains(address));
         }
 
         #region ICollection<IPAddressRange> Members
