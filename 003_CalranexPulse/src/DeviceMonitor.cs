@@ -100,6 +100,9 @@ namespace Calranex.Pulse
         return;
       }
 
+      // A restart after StopCapture subscribes once, not again beside the earlier subscription.
+      _nic.PcapOnPacketArrival -= device_PcapOnPacketArrival;
+      _nic.PcapOnCaptureStopped -= device_PcapOnCaptureStopped;
       _nic.PcapOnPacketArrival += device_PcapOnPacketArrival;
       _nic.PcapOnCaptureStopped += device_PcapOnCaptureStopped;
       // This opens the device in non-promiscuous mode with a read timeout of 0.

@@ -47,9 +47,9 @@ namespace Calranex.Pulse
 
             lock (guard)
             {
-                // Returns the live dictionary values, not a copy, so enumerating them after the
-                // lock is released can clash with the next refresh.
-                processes = processesByEndPoint.Values;
+                // A copy, so enumerating it after the lock is released cannot clash with the next
+                // refresh.
+                processes = new List<ProcessInfo>(processesByEndPoint.Values);
             }
 
             return processes;
@@ -100,10 +100,12 @@ namespace Calranex.Pulse
                     {
                         try
                         {
-                            Process process = Process.GetProcessById(row.ProcessId);
-                            ProcessInfo info = new ProcessInfo(row.ProcessId, process.ProcessName, row.LocalEndPoint, row.RemoteEndPoint);
+                            using (Process process = Process.GetProcessById(row.ProcessId))
+                            {
+                                ProcessInfo info = new ProcessInfo(row.ProcessId, process.ProcessName, row.LocalEndPoint, row.RemoteEndPoint);
 
-                            processesByEndPoint[row.LocalEndPoint] = info;
+                                processesByEndPoint[row.LocalEndPoint] = info;
+                            }
                         }
                         catch (ArgumentException) { }
                     }

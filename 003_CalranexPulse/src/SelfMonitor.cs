@@ -96,6 +96,8 @@ namespace Calranex.Pulse
     /// </summary>
     private void timer_Elapsed(object sender, ElapsedEventArgs e)
     {
+      // The process keeps its first reading of the working set until refreshed.
+      process.Refresh();
       var processProcessorTime = process.TotalProcessorTime;
       var cpuTime = processProcessorTime - totalCPUTime;
       totalCPUTime = processProcessorTime;

@@ -28,8 +28,6 @@ namespace SharpPcap
         internal PcapDevice(LibPcapLiveDevice device)
         {
             this.device = device;
-            device.OnPacketArrival += device_OnPacketArrival;
-            device.OnCaptureStopped += device_OnCaptureStopped;
         }
 
         public event Action<object, Packet> PcapOnPacketArrival;
@@ -60,10 +58,13 @@ namespace SharpPcap
 
         /// <summary>
         /// Opens in immediate mode, so each packet is handed on as it arrives rather than when
-        /// libpcap's buffer fills.
+        /// libpcap's buffer fills. SharpPcap 6 drops its handlers when a device closes, so they
+        /// are added at each open.
         /// </summary>
         public void PcapOpen(bool promiscuous, int readTimeout)
         {
+            device.OnPacketArrival += device_OnPacketArrival;
+            device.OnCaptureStopped += device_OnCaptureStopped;
             device.Open(new DeviceConfiguration
             {
                 Mode = promiscuous ? DeviceModes.Promiscuous : DeviceModes.None,
