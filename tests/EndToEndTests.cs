@@ -170,7 +170,8 @@ namespace Calranex.Pulse.Tests
                 Assert.True(MonitorTests.WaitFor(() => running() == 1, 60), Log(folder));
 
                 Assert.Equal(0, TestHost.Run("ip", "netns exec pulse-lone ip link set pulse3 down"));
-                Assert.True(MonitorTests.WaitFor(() => Log(folder).Contains("now WaitingForNetwork."), 90), Log(folder));
+                // The monitor stops at once: nothing holds the state change back.
+                Assert.True(MonitorTests.WaitFor(() => Log(folder).Contains("now WaitingForNetwork."), 20), Log(folder));
                 Assert.Equal(0, TestHost.Run("ip", "netns exec pulse-lone ip link set pulse3 up"));
                 Assert.True(MonitorTests.WaitFor(() => running() == 2, 90), Log(folder));
 

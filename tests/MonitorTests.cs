@@ -136,8 +136,56 @@ namespace Calranex.Pulse.Tests
             {
                 standIn.Start();
             }
+            // The network stayed up, so the start is retried within a minute.
+            Assert.True(WaitFor(() => monitor.Status == NetworkMonitorStatus.Running || monitor.Status == NetworkMonitorStatus.WaitingForDevices, 90));
+            Assert.NotNull(StoredUserId());
             monitor.Stop();
             Assert.Equal(NetworkMonitorStatus.Stopped, monitor.Status);
+        }
+
+        [Fact]
+        public void AStartWithNoCategoriesWaitsForTheService()
+        {
+            CleanSettings();
+            Services.Resolve<IUserSettingsStore>().Save(new Configuration { UserId = Guid.NewGuid() });
+            INetworkMonitor monitor = Services.Resolve<INetworkMonitor>();
+            standIn.Stop();
+            try
+            {
+                monitor.Start();
+                Assert.True(WaitFor(() => monitor.Status == NetworkMonitorStatus.WaitingForNetwork));
+            }
+            finally
+            {
+                standIn.Start();
+            }
+            monitor.Stop();
+            Assert.Equal(NetworkMonitorStatus.Stopped, monitor.Status);
+        }
+
+        [Fact]
+        public void AStopWaitsForASlowStart()
+        {
+            CleanSettings();
+            // A service that takes the connection and never answers.
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            Environment.SetEnvironmentVariable("PULSE_SERVICE_URL", "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/Service.svc");
+            var service = Calranex.Pulse.Data.DataServiceFactory.GetDataService();
+            Environment.SetEnvironmentVariable("PULSE_SERVICE_URL", StandIn.Url);
+            try
+            {
+                INetworkMonitor monitor = Services.Resolve<INetworkMonitor>(new DependencyOverride<Calranex.Pulse.Data.IDataService>(service));
+                monitor.Start();
+                var clock = Stopwatch.StartNew();
+                monitor.Stop();
+                Assert.True(clock.Elapsed.TotalSeconds > 40, "the stop ran beside the start");
+                Assert.False(WaitFor(() => monitor.Status != NetworkMonitorStatus.Stopped, 5));
+            }
+            finally
+            {
+                silent.Stop();
+            }
         }
 
         [Fact]
@@ -151,6 +199,8 @@ namespace Calranex.Pulse.Tests
             self.RaiseHighMemory();
             Assert.Equal(NetworkMonitorStatus.WaitingForResume, monitor.Status);
             monitor.Stop();
+            // The pause's restart minute passes and the monitor stays stopped.
+            Assert.False(WaitFor(() => monitor.Status != NetworkMonitorStatus.Stopped, 65));
             monitor.Start();
             Assert.True(WaitFor(() => monitor.Status == NetworkMonitorStatus.Running || monitor.Status == NetworkMonitorStatus.WaitingForDevices));
             self.RaiseHighProcessor();
@@ -224,13 +274,36 @@ namespace Calranex.Pulse.Tests
                     ProcessInfo info = processes.GetRunningProcess(local);
                     Assert.Equal(Process.GetCurrentProcess().ProcessName, info.Name);
                     Assert.Equal(Process.GetCurrentProcess().Id, info.Id);
+
+                    // What GetAllProcesses returned can be read while the map is rebuilt.
+                    var all = processes.GetAllProcesses();
+                    processes.UpdateFrequency = TimeSpan.FromMilliseconds(10);
+                    Assert.Contains(all.Where(p => { Thread.Sleep(100); return true; }).ToArray(), p => p.Id == info.Id);
                 }
                 finally
                 {
+                    processes.UpdateFrequency = TimeSpan.FromSeconds(2);
                     processes.Stop();
                     listener.Stop();
                 }
             }
         }
+
+        [Fact]
+        public void ADeviceMonitorStartedAgainReportsOnce()
+        {
+            var lo = SharpPcap.Pcap.GetAllDevices().Single(d => d.PcapName == "lo");
+            var all = CategoryTests.Build(CategoryTests.Cat("All", TransmissionCategory.Other));
+            var monitor = new DeviceMonitor(Guid.NewGuid(), lo, lo.IpAddress, Network.LAN, new[] { all }, new TraceLogger(false));
+            int reports = 0;
+            monitor.ResultsReady += (sender, e) => reports++;
+            monitor.StartCapture();
+            monitor.StopCapture();
+            Assert.Equal(1, reports);
+            monitor.StartCapture();
+            monitor.StopCapture();
+            Assert.Equal(2, reports);
+        }
     }
 }
+

@@ -123,8 +123,8 @@ namespace Calranex.Pulse
             this.cpuMonitor.HighMemoryUsage += new EventHandler<ResourceMonitorEventArgs>(cpuMonitor_HighMemoryUsage);
             this.cpuMonitor.HighProcesserUsage += new EventHandler<ResourceMonitorEventArgs>(cpuMonitor_HighProcesserUsage);
 
-            // A one-shot timer; it retries Running one minute after a pause for high resource use
-            // or no devices.
+            // A one-shot timer; it retries Running one minute after a pause for high resource use,
+            // no devices or a failed start.
             this.timerResourceMonitorRestart = new System.Timers.Timer(60 * 1000);  // 60 seconds
             this.timerResourceMonitorRestart.AutoReset = false;
             this.timerResourceMonitorRestart.Elapsed += new ElapsedEventHandler(timerResourceMonitorRestart_Elapsed);
@@ -221,9 +221,9 @@ namespace Calranex.Pulse
         private void ChangeStateTo(NetworkMonitorStatus desiredState)
         {
             log.LogInfo("Thread {0} entering semaphore.", System.Threading.Thread.CurrentThread.ManagedThreadId);
-            // The 30-second wait result is not checked, so after a timeout the transition proceeds
-            // without holding the semaphore.
-            stateChangeGuard.WaitOne(TimeSpan.FromSeconds(30));
+            // Waits for the transition in progress, however long it takes, so that two transitions
+            // never run at once.
+            stateChangeGuard.WaitOne();
             log.LogInfo("Thread {0} has entered the semaphore.", System.Threading.Thread.CurrentThread.ManagedThreadId);
 
             // Read by the availability handler so that a drop in network while a start is in
@@ -316,16 +316,15 @@ namespace Calranex.Pulse
                 // the target and the method.
                 NetworkInformation.AvailabilityChanged -= new EventHandler(NetworkInformation_AvailabilityChanged);
                 commandRunner.Stop();
+                // The monitors report what they hold before they stop and are cleared.
+                this.CollectResults();
                 foreach (DeviceMonitor monitor in monitors)
                 {
                     monitor.StopCapture();
                     monitor.ResultsReady -= new EventHandler<ResultsEventArgs>(deviceMonitor_ResultsReady);
                 }
 
-                // The monitors are cleared before CollectResults, so CollectResults finds nothing
-                // to collect here; only results already delivered get saved.
                 monitors.Clear();
-                this.CollectResults();
 
                 this.SaveResults();
 
@@ -380,6 +379,7 @@ namespace Calranex.Pulse
                 // status changes.
                 if (status == NetworkMonitorStatus.Running)
                 {
+                    this.CollectResults();
                     foreach (DeviceMonitor monitor in monitors)
                     {
                         monitor.StopCapture();
@@ -387,7 +387,6 @@ namespace Calranex.Pulse
                     }
 
                     monitors.Clear();
-                    this.CollectResults();
                     this.SaveResults();
                     StopTimers();
                     cpuMonitor.Stop();
@@ -412,6 +411,7 @@ namespace Calranex.Pulse
 
                 if (status == NetworkMonitorStatus.Running)
                 {
+                    this.CollectResults();
                     foreach (DeviceMonitor monitor in monitors)
                     {
                         monitor.StopCapture();
@@ -419,7 +419,6 @@ namespace Calranex.Pulse
                     }
 
                     monitors.Clear();
-                    this.CollectResults();
                     this.SaveResults();
                     StopTimers();
                     cpuMonitor.Stop();
@@ -616,8 +615,9 @@ namespace Calranex.Pulse
                 {
                     log.LogError("Calranex VNI PC Pulse encountered an error when starting the monitor", ex);
                     // Sets the status directly without tearing anything down, because capture has
-                    // not started yet.
+                    // not started yet. The network may still be up, so the restart timer retries.
                     status = NetworkMonitorStatus.WaitingForNetwork;
+                    timerResourceMonitorRestart.Start();
                     ChangeStateCompleted();
                     return;
                 }
@@ -625,6 +625,7 @@ namespace Calranex.Pulse
                 {
                     log.LogError("Calranex VNI PC Pulse encountered an error when starting the monitor", ex);
                     status = NetworkMonitorStatus.WaitingForNetwork;
+                    timerResourceMonitorRestart.Start();
                     ChangeStateCompleted();
                     return;
                 }
@@ -633,10 +634,21 @@ namespace Calranex.Pulse
             log.LogInfo("User Id is " + userId.ToString());
 
             // Categories are rebuilt on every start, so DeviceMonitors created below get the
-            // current set.
-            categories = new List<IPacketCategory>(categoryBuilder.GetCategories());
-            monitors.Clear();
-            monitors.AddRange(FindDevices());
+            // current set. A failure here (no categories at all, say) is retried like the above.
+            try
+            {
+                categories = new List<IPacketCategory>(categoryBuilder.GetCategories());
+                monitors.Clear();
+                monitors.AddRange(FindDevices());
+            }
+            catch (Exception ex)
+            {
+                log.LogError("Calranex VNI PC Pulse encountered an error when starting the monitor", ex);
+                status = NetworkMonitorStatus.WaitingForNetwork;
+                timerResourceMonitorRestart.Start();
+                ChangeStateCompleted();
+                return;
+            }
 
             // Only update state and start timers if we found some devices to monitor.
             if (monitors.Count > 0)
@@ -695,9 +707,13 @@ namespace Calranex.Pulse
             }
             else
             {
-                // WaitOne(0) succeeding takes the semaphore and is never released here, so the
-                // ChangeStateTo call below then blocks for up to 30 seconds.
-                if(!stateChangeGuard.WaitOne(0) && 
+                // The probe gives the semaphore straight back, so ChangeStateTo below can take it.
+                bool busy = !stateChangeGuard.WaitOne(0);
+                if (!busy)
+                {
+                    stateChangeGuard.Release();
+                }
+                if(busy &&
                     pendingStatus == NetworkMonitorStatus.Running)
                 {
                     log.LogInfo("NetworkChange: unavailable (ignored; transitioning to Running).");
