@@ -250,7 +250,8 @@ namespace Calranex.Pulse {
     }
 
     bool ICollection<KeyValuePair<string, object>>.Remove(KeyValuePair<string, object> item) {
-      var result = settings.Remove(item.Key);
+      // Removes the pair only where both the key and the value match.
+      var result = ((ICollection<KeyValuePair<string, object>>)settings).Remove(item);
       OnPropertyChanged(item.Key);
       return result;
     }

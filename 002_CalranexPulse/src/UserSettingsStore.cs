@@ -38,8 +38,8 @@ namespace Calranex.Pulse
 
             const string PULSE_SOFTWARE_KEY = "Calranex Pulse VNI";
             const string USER_ID_KEY = "UserID";
-            // Opening Software under LocalMachine for writing needs rights to that hive.
-            RegistryKey key = Registry.LocalMachine.OpenSubKey("Software", true);
+            // Software is only read here, so loading needs no rights to write to that hive.
+            RegistryKey key = Registry.LocalMachine.OpenSubKey("Software");
             // Key names are compared without case, as the registry does; Mono lists them in lower
             // case.
             if (key.GetSubKeyNames().Contains(PULSE_SOFTWARE_KEY, StringComparer.OrdinalIgnoreCase))

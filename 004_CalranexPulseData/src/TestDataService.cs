@@ -268,7 +268,17 @@ namespace Calranex.Pulse.Data
             CatsThreadData threadData = (CatsThreadData)data;
             // The cast assumes the delay fits in an int number of milliseconds.
             Thread.Sleep((int)asyncDelay.TotalMilliseconds);
-            OnGetDataCategoriesCompleted(GetDataCategories(threadData.date), threadData.userData);
+            // A file that cannot be read is passed to subscribers as an error result instead of
+            // escaping the worker thread.
+            try
+            {
+                OnGetDataCategoriesCompleted(GetDataCategories(threadData.date), threadData.userData);
+            }
+            catch (Exception ex)
+            {
+                if (GetDataCategoriesCompleted != null)
+                    GetDataCategoriesCompleted(this, new DataCategoryEventArgs(ex, threadData.userData));
+            }
         }
 
         private void GetResultsThreadProc(object parm)
@@ -276,7 +286,15 @@ namespace Calranex.Pulse.Data
             StatsThreadData threadData = (StatsThreadData)parm;
             // Delay simulates network latency before the statistics are computed and reported.
             Thread.Sleep((int)asyncDelay.TotalMilliseconds);
-            OnGetStatisticsCompleted(GetStatistics(threadData.user, threadData.scale, threadData.end), threadData.userData);
+            try
+            {
+                OnGetStatisticsCompleted(GetStatistics(threadData.user, threadData.scale, threadData.end), threadData.userData);
+            }
+            catch (Exception ex)
+            {
+                if (GetStatisticsCompleted != null)
+                    GetStatisticsCompleted(this, new StatisticsEventArgs(ex, threadData.userData));
+            }
         }
         #endregion
 

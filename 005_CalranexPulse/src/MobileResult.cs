@@ -36,10 +36,9 @@ namespace Calranex.Pulse
 		
 		public double kbps
 		{
-			// Bytes * 8 / 1000 is integer arithmetic done before dividing by Seconds. For example,
-			// 1500 bytes in 1 s gives 12000 / 1000 = 12, so it returns 12. A zero duration yields
-			// 0, not infinity.
-			get { return Seconds == 0 ? 0 : Bytes * 8 / 1000 / Seconds; }
+			// Kilobits per second, with the fraction kept: 1500 bytes in 1 s gives 12, and 100 bytes
+			// in 1 s gives 0.8. A zero duration yields 0, not infinity.
+			get { return Seconds == 0 ? 0 : Bytes * 8.0 / 1000 / Seconds; }
 		}
 	}
 }
