@@ -124,16 +124,12 @@ namespace Calranex.Pulse.Categories
             return name;
         }
 
-        #region IClassifier Members
+        #region IPacketCategory Members
 
         public IPacketCategoryAccumulator Accumulator
         {
             get { return this; }
         }
-
-        #endregion
-
-        #region ICategory Members
 
         public bool IsExclusive
         {
@@ -160,7 +156,7 @@ namespace Calranex.Pulse.Categories
 
         #endregion
 
-        #region IPacketSpecification Members
+        #region IPacketCategorySpecification Members
 
         public bool IsSatisfiedBy(Packet packet)
         {
@@ -239,7 +235,7 @@ namespace Calranex.Pulse.Categories
 
         #endregion
 
-        #region IResultAccumulator Members
+        #region IPacketCategoryAccumulator Members
 
         /// <summary>
         /// Sums every configured accumulator; in the catch-all case only appAccum exists.
@@ -273,10 +269,6 @@ namespace Calranex.Pulse.Categories
                 return total;
             }
         }
-
-        #endregion
-
-        #region IResultAccumulator Members
 
         public void Add(Packet packet)
         {

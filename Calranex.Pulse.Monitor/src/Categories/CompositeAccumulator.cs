@@ -36,7 +36,7 @@ namespace Calranex.Pulse.Categories
             this.spec = spec;
         }
 
-        #region IResultAccumulator Members
+        #region IPacketCategoryAccumulator Members
 
         public long TotalBytes
         {
