@@ -20,13 +20,13 @@ namespace Calranex.Pulse.Tests
     class ManualSelfMonitor : ISelfMonitor
     {
         public event EventHandler<ResourceMonitorEventArgs> HighMemoryUsage;
-        public event EventHandler<ResourceMonitorEventArgs> HighProcesserUsage;
+        public event EventHandler<ResourceMonitorEventArgs> HighProcessorUsage;
         public int MaxCPUPercent { get; set; }
         public int MaxMemoryMb { get; set; }
         public void Start() { }
         public void Stop() { }
         public void RaiseHighMemory() { HighMemoryUsage(this, new ResourceMonitorEventArgs(1, 999)); }
-        public void RaiseHighProcessor() { HighProcesserUsage(this, new ResourceMonitorEventArgs(99, 1)); }
+        public void RaiseHighProcessor() { HighProcessorUsage(this, new ResourceMonitorEventArgs(99, 1)); }
     }
 
     [Collection("StandIn")]

@@ -7,20 +7,20 @@ namespace Calranex.Pulse {
   /// Wraps one Unity container. The parameterless constructor starts with an empty one.
   /// </summary>
   class Resolver {
-    IUnityContainer resolver;
+    IUnityContainer container;
     public IUnityContainer Services {
       get {
-        return resolver;
+        return container;
       }
     }
 
     public Resolver() : this(new UnityContainer()) { }
-    public Resolver(IUnityContainer resolver) {
-      if (resolver == null) {
-        throw new ArgumentNullException("resolver");
+    public Resolver(IUnityContainer container) {
+      if (container == null) {
+        throw new ArgumentNullException("container");
       }
 
-      this.resolver = resolver;
+      this.container = container;
     }
   }
 }

@@ -213,7 +213,7 @@ namespace Calranex.Pulse.Data
                 throw new ArgumentException("localEnd must be a local time", "localEnd");
             }
 
-            Thread thread = new Thread(new ParameterizedThreadStart(GetResultsThreadProc));
+            Thread thread = new Thread(new ParameterizedThreadStart(GetStatisticsThreadProc));
             thread.Start(new StatsThreadData
             {
                 end = localEnd,
@@ -281,9 +281,9 @@ namespace Calranex.Pulse.Data
             }
         }
 
-        private void GetResultsThreadProc(object parm)
+        private void GetStatisticsThreadProc(object data)
         {
-            StatsThreadData threadData = (StatsThreadData)parm;
+            StatsThreadData threadData = (StatsThreadData)data;
             // Delay simulates network latency before the statistics are computed and reported.
             Thread.Sleep((int)asyncDelay.TotalMilliseconds);
             try

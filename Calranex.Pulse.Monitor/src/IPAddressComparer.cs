@@ -55,12 +55,12 @@ namespace Calranex.Pulse
             byte[] baseAddrByte = x.GetAddressBytes();
             byte[] currAddrByte = y.GetAddressBytes();
             // IPv4 addresses have 4 bytes and IPv6 addresses have 16.
-            int AddrLen = 4;
+            int addressLength = 4;
 
             if (x.AddressFamily == AddressFamily.InterNetworkV6)
-                AddrLen = 16;
+                addressLength = 16;
 
-            for (int i = 0; i < AddrLen; i++)
+            for (int i = 0; i < addressLength; i++)
             {
                 byte baseByte = baseAddrByte[i];
                 byte currByte = currAddrByte[i];

@@ -12,7 +12,7 @@ namespace Calranex.Pulse
         /// thresholds. It accepts zero limits and rejects negative ones.
         /// </summary>
         event EventHandler<ResourceMonitorEventArgs> HighMemoryUsage;
-        event EventHandler<ResourceMonitorEventArgs> HighProcesserUsage;
+        event EventHandler<ResourceMonitorEventArgs> HighProcessorUsage;
 
         /// <summary>
         /// Gets or sets the low limit on CPU usage, in percentage, beyond which

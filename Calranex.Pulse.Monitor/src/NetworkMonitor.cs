@@ -20,7 +20,7 @@ namespace Calranex.Pulse
         private List<IPacketCategory> categories;
         private List<DeviceMonitor> monitors = new List<DeviceMonitor>();
         private List<TestResultPC> results = new List<TestResultPC>();
-        private System.Timers.Timer timerThreadCheck = new System.Timers.Timer();
+        private System.Timers.Timer timerCollectResults = new System.Timers.Timer();
         private System.Timers.Timer timerReportResults = new System.Timers.Timer();
         private IDataService dataService;
 
@@ -43,7 +43,7 @@ namespace Calranex.Pulse
         /// the next cycle.
         /// </summary>
         readonly int reportedResultCountMax = 150;
-        private ISelfMonitor cpuMonitor;
+        private ISelfMonitor selfMonitor;
         private System.Timers.Timer timerResourceMonitorRestart = new System.Timers.Timer();
         private Commands.ICommandRunner commandRunner;
         private NetworkMonitorStatus status = NetworkMonitorStatus.Stopped;
@@ -107,8 +107,8 @@ namespace Calranex.Pulse
             this.osDetector = osDetector;
             this.commandRunner = runner;
 
-            this.timerThreadCheck.Interval = 60 * 1000; //60 seconds
-            this.timerThreadCheck.Elapsed += new ElapsedEventHandler(timerThreadCheck_Elapsed);
+            this.timerCollectResults.Interval = 60 * 1000; //60 seconds
+            this.timerCollectResults.Elapsed += new ElapsedEventHandler(timerCollectResults_Elapsed);
 
             this.timerReportResults.Interval = 10 * 60 * 1000; //10 minutes
             this.timerReportResults.Elapsed += new ElapsedEventHandler(timerReportResults_Elapsed);
@@ -117,11 +117,11 @@ namespace Calranex.Pulse
             // Must come after LoadSettings so the level reflects the stored configuration.
             this.log.Level = (LogLevel)Container.Configuration.LogLevel;
 
-            this.cpuMonitor = selfMonitor;
-            this.cpuMonitor.MaxCPUPercent = Container.Configuration.MaxCPUPercent;
-            this.cpuMonitor.MaxMemoryMb = Container.Configuration.MaxMemoryMb;
-            this.cpuMonitor.HighMemoryUsage += new EventHandler<ResourceMonitorEventArgs>(cpuMonitor_HighMemoryUsage);
-            this.cpuMonitor.HighProcesserUsage += new EventHandler<ResourceMonitorEventArgs>(cpuMonitor_HighProcesserUsage);
+            this.selfMonitor = selfMonitor;
+            this.selfMonitor.MaxCPUPercent = Container.Configuration.MaxCPUPercent;
+            this.selfMonitor.MaxMemoryMb = Container.Configuration.MaxMemoryMb;
+            this.selfMonitor.HighMemoryUsage += new EventHandler<ResourceMonitorEventArgs>(selfMonitor_HighMemoryUsage);
+            this.selfMonitor.HighProcessorUsage += new EventHandler<ResourceMonitorEventArgs>(selfMonitor_HighProcessorUsage);
 
             // A one-shot timer; it retries Running one minute after a pause for high resource use,
             // no devices or a failed start.
@@ -331,7 +331,7 @@ namespace Calranex.Pulse
                 StopTimers();
                 // A pending restart after a pause must not start a stopped monitor again.
                 timerResourceMonitorRestart.Stop();
-                cpuMonitor.Stop();
+                selfMonitor.Stop();
                 SaveSettings();
                 //update state
                 status = NetworkMonitorStatus.Stopped;
@@ -389,7 +389,7 @@ namespace Calranex.Pulse
                     monitors.Clear();
                     this.SaveResults();
                     StopTimers();
-                    cpuMonitor.Stop();
+                    selfMonitor.Stop();
                 }
                 log.LogInfo("Network monitor stopped (waiting for network).");
                 this.status = NetworkMonitorStatus.WaitingForNetwork;
@@ -421,7 +421,7 @@ namespace Calranex.Pulse
                     monitors.Clear();
                     this.SaveResults();
                     StopTimers();
-                    cpuMonitor.Stop();
+                    selfMonitor.Stop();
                 }
                 // Unlike the network wait, this pause always arms the restart timer, even when it
                 // did not come from Running.
@@ -438,7 +438,7 @@ namespace Calranex.Pulse
 
         private void StartTimers()
         {
-            timerThreadCheck.Start();
+            timerCollectResults.Start();
             timerReportResults.Start();
             processes.Start();
 
@@ -446,7 +446,7 @@ namespace Calranex.Pulse
 
         private void StopTimers()
         {
-            timerThreadCheck.Stop();
+            timerCollectResults.Stop();
             timerReportResults.Stop();
             processes.Stop();
         }
@@ -603,11 +603,10 @@ namespace Calranex.Pulse
             if (!Container.Configuration.HasValue("UserId"))
             {
                 log.LogInfo("Requesting new user Id from web service");
-                DeviceType OpSys = osDetector.CurrentOperatingSystem;
                 try
                 {
                     LoadSettings();
-                    Container.Configuration.UserId = dataService.CreateUserId(OpSys);
+                    Container.Configuration.UserId = dataService.CreateUserId(osDetector.CurrentOperatingSystem);
                     settingsStore.Save(Container.Configuration);
                 }
                 // Mono's client reports a refused connection as a WebException.
@@ -662,7 +661,7 @@ namespace Calranex.Pulse
 
                 if (Container.Configuration.ThrottlingEnabled)
                 {
-                    cpuMonitor.Start();
+                    selfMonitor.Start();
                 }
                 status = NetworkMonitorStatus.Running;
                 log.LogInfo("Network monitor started.");
@@ -693,7 +692,7 @@ namespace Calranex.Pulse
             this.ReportResults();
         }
 
-        void timerThreadCheck_Elapsed(object sender, ElapsedEventArgs e)
+        void timerCollectResults_Elapsed(object sender, ElapsedEventArgs e)
         {
             this.CollectResults();
         }
@@ -726,13 +725,13 @@ namespace Calranex.Pulse
             }
         }
 
-        private void cpuMonitor_HighMemoryUsage(object sender, ResourceMonitorEventArgs e)
+        private void selfMonitor_HighMemoryUsage(object sender, ResourceMonitorEventArgs e)
         {
             log.LogWarning("High memory usage detected: {0}Mb.  Stopping network monitoring for one minute.", e.MemoryMbUsed);
             ChangeStateTo(NetworkMonitorStatus.WaitingForResume);
         }
 
-        private void cpuMonitor_HighProcesserUsage(object sender, ResourceMonitorEventArgs e)
+        private void selfMonitor_HighProcessorUsage(object sender, ResourceMonitorEventArgs e)
         {
             log.LogWarning("High processor usage detected: {0}%.  Stopping network monitoring for one minute.", e.CPUPercentUsed);
             ChangeStateTo(NetworkMonitorStatus.WaitingForResume);

@@ -19,7 +19,7 @@ namespace Calranex.Pulse
 
     #region event declaration
     public event EventHandler<ResourceMonitorEventArgs> HighMemoryUsage;
-    public event EventHandler<ResourceMonitorEventArgs> HighProcesserUsage; 
+    public event EventHandler<ResourceMonitorEventArgs> HighProcessorUsage; 
     #endregion
 
     public SelfMonitor()
@@ -81,9 +81,9 @@ namespace Calranex.Pulse
 
     private void OnHighProcessorUsage(int cpuPercentage, int memoryMb)
     {
-      if (HighProcesserUsage != null)
+      if (HighProcessorUsage != null)
       {
-        HighProcesserUsage(this,
+        HighProcessorUsage(this,
                            new ResourceMonitorEventArgs(cpuPercentage, memoryMb));
       }
     }

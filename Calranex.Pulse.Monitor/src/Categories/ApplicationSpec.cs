@@ -17,11 +17,11 @@ namespace Calranex.Pulse.Categories
         {
             if (appNames == null)
             {
-                throw new ArgumentNullException("appName");
+                throw new ArgumentNullException("appNames");
             }
             if (appNames.Count() == 0)
             {
-                throw new ArgumentException("appName");
+                throw new ArgumentException("appNames");
             }
 
             if (monitor == null)

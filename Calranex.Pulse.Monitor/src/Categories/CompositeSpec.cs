@@ -11,7 +11,7 @@ namespace Calranex.Pulse.Categories
     class CompositeSpec : IPacketCategorySpecification
     {
         private IEnumerable<IPacketCategory> subCategories;
-        private Dictionary<SharpPcap.Packets.Packet, IPacketCategory> matchesBySubcategory;
+        private Dictionary<SharpPcap.Packets.Packet, IPacketCategory> subcategoriesByPacket;
 
         public CompositeSpec(IEnumerable<IPacketCategory> subCategories)
         {
@@ -24,7 +24,7 @@ namespace Calranex.Pulse.Categories
                 throw new ArgumentException("subCategories");
             }
             this.subCategories = subCategories;
-            this.matchesBySubcategory = new Dictionary<SharpPcap.Packets.Packet, IPacketCategory>();
+            this.subcategoriesByPacket = new Dictionary<SharpPcap.Packets.Packet, IPacketCategory>();
         }
 
         public IPacketCategory GetMatchingSubcategory(SharpPcap.Packets.Packet packet)
@@ -35,7 +35,7 @@ namespace Calranex.Pulse.Categories
             }
             // Throws KeyNotFoundException unless IsSatisfiedBy matched this packet earlier and
             // RemoveMatchedPacket has not run since.
-            return matchesBySubcategory[packet];
+            return subcategoriesByPacket[packet];
         }
 
         public void RemoveMatchedPacket(SharpPcap.Packets.Packet packet)
@@ -46,7 +46,7 @@ namespace Calranex.Pulse.Categories
             }
             // Callers must remove each matched packet once handled, or the dictionary keeps
             // growing with every packet that matches.
-            matchesBySubcategory.Remove(packet);
+            subcategoriesByPacket.Remove(packet);
         }
 
         #region IPacketCategorySpecification Members
@@ -60,7 +60,7 @@ namespace Calranex.Pulse.Categories
             {
                 // Add throws if the same packet instance is tested twice without being removed in
                 // between.
-                matchesBySubcategory.Add(packet, category);
+                subcategoriesByPacket.Add(packet, category);
             }
             return (category != null);
         }

@@ -27,11 +27,9 @@ namespace Calranex.Pulse.Commands
         /// </summary>
         public void Execute()
         {
-            FieldInfo[] properties = typeof(UserSettings).GetFields();
-
-            foreach (FieldInfo prop in properties)
+            foreach (FieldInfo field in typeof(UserSettings).GetFields())
             {
-                config[prop.Name] = prop.GetValue(settings);
+                config[field.Name] = field.GetValue(settings);
             }
         }
 
