@@ -162,23 +162,15 @@ namespace Calranex.Pulse {
 
     #region INotifyPropertyChanged
 
-    private PropertyChangedEventHandler PropertyChangedEvent;
-    public event PropertyChangedEventHandler PropertyChanged {
-      add {
-        PropertyChangedEvent += value;
-      }
-      remove {
-        PropertyChangedEvent -= value;
-      }
-    }
+    public event PropertyChangedEventHandler PropertyChanged;
 
     /// <summary>
     /// Handlers run synchronously on the writing thread, after the value is already stored. A
     /// handler exception reaches the writer.
     /// </summary>
     private void OnPropertyChanged(string propertyName) {
-      if (PropertyChangedEvent != null) {
-        PropertyChangedEvent(this, new PropertyChangedEventArgs(propertyName));
+      if (PropertyChanged != null) {
+        PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
       }
     }
 
@@ -225,12 +217,12 @@ namespace Calranex.Pulse {
     }
 
     void ICollection<KeyValuePair<string, object>>.Add(KeyValuePair<string, object> item) {
-      ((Dictionary<string, object>)settings).Add(item.Key, item.Value);
+      settings.Add(item.Key, item.Value);
       OnPropertyChanged(item.Key);
     }
 
     bool ICollection<KeyValuePair<string, object>>.Contains(KeyValuePair<string, object> item) {
-      return ((Dictionary<string, object>)settings).Contains(item);
+      return settings.Contains(item);
     }
 
     void ICollection<KeyValuePair<string, object>>.CopyTo(KeyValuePair<string, object>[] array, int arrayIndex) {
@@ -256,12 +248,12 @@ namespace Calranex.Pulse {
       return result;
     }
 
-    IEnumerator<KeyValuePair<string, object>> System.Collections.Generic.IEnumerable<System.Collections.Generic.KeyValuePair<string, object>>.GetEnumerator() {
-      return ((Dictionary<string, object>)settings).GetEnumerator();
+    IEnumerator<KeyValuePair<string, object>> IEnumerable<KeyValuePair<string, object>>.GetEnumerator() {
+      return settings.GetEnumerator();
     }
 
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() {
-      return ((Dictionary<string, object>)settings).GetEnumerator();
+      return settings.GetEnumerator();
     }
 
     #endregion

@@ -12,7 +12,7 @@ namespace Calranex.Pulse {
     static List<Assembly> registeredAssemblies = new List<Assembly>();
 
     public static void RegisterAllServices() {
-      var assemblies = AppDomain.CurrentDomain.GetAssemblies().AsQueryable().Where(a => !a.FullName.StartsWith("System") && !a.FullName.StartsWith("Microsoft"));
+      var assemblies = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.FullName.StartsWith("System") && !a.FullName.StartsWith("Microsoft"));
       RegisterAllServices(assemblies);
     }
 

@@ -148,8 +148,7 @@ namespace Calranex.Pulse.Data
     {
       EndpointAddress address = new EndpointAddress(uri);
 
-      ChannelFactory<IService> factory;
-      factory = new ChannelFactory<IService>(
+      ChannelFactory<IService> factory = new ChannelFactory<IService>(
         new WebHttpBinding() { MaxReceivedMessageSize = 131072 },
         address);
 
@@ -157,9 +156,7 @@ namespace Calranex.Pulse.Data
       // WebHttpBinding calls cannot be dispatched.
       factory.Endpoint.Behaviors.Add(new WebHttpBehavior());
 
-      IService client = factory.CreateChannel(address);
-
-      return new DisposableProxy(client);
+      return new DisposableProxy(factory.CreateChannel(address));
     }
 
     private void OnGetDataCategoriesCompleted(IEnumerable<DataCategory> categories, object userData)

@@ -33,16 +33,13 @@ namespace Calranex.Pulse.Data
       IEnumerable<XElement> categoryNodes =
           document
           .Elements("Categories")
-          .Elements("Category")
-          .Select((e) => e);
+          .Elements("Category");
 
       foreach (XElement categoryNode in categoryNodes)
       {
         // Every subcategory inherits its parent's transmission category; the XML attribute must
         // match an enum name or Enum.Parse throws.
-        TransmissionCategory transmissionCategory;
-
-        transmissionCategory = (TransmissionCategory)
+        TransmissionCategory transmissionCategory = (TransmissionCategory)
                                Enum.Parse(
                                  typeof(TransmissionCategory),
                                  categoryNode.Attribute("TransmissionCategory").Value);
@@ -139,7 +136,7 @@ namespace Calranex.Pulse.Data
     /// </summary>
     private CategoryStatistics GetResult(XElement resultNode)
     {
-      CategoryStatistics result =
+      return
         new CategoryStatistics()
         {
           Category =
@@ -159,8 +156,6 @@ namespace Calranex.Pulse.Data
           WorldAverageBytes =
             long.Parse(resultNode.Attribute("AverageDataBytes").Value)
         };
-
-      return result;
     }
   }
 }

@@ -44,7 +44,7 @@ namespace Calranex.Pulse
         /// </summary>
         readonly int reportedResultCountMax = 150;
         private ISelfMonitor selfMonitor;
-        private System.Timers.Timer timerResourceMonitorRestart = new System.Timers.Timer();
+        private System.Timers.Timer timerResourceMonitorRestart;
         private Commands.ICommandRunner commandRunner;
         private NetworkMonitorStatus status = NetworkMonitorStatus.Stopped;
 
@@ -489,8 +489,7 @@ namespace Calranex.Pulse
                             networkType = Network.WiFi;
                         }
 
-                        IPAddress ipAddress = device.IpAddress;
-                        var monitor = new DeviceMonitor(Container.Configuration.UserId, device, ipAddress, networkType, categories, log);
+                        var monitor = new DeviceMonitor(Container.Configuration.UserId, device, device.IpAddress, networkType, categories, log);
                         monitors.Add(monitor);
                         log.LogInfo("Monitoring device '{0}' ({1}).", iface.Description, networkType);
 

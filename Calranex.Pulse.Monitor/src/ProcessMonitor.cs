@@ -12,13 +12,13 @@ namespace Calranex.Pulse
     internal class ProcessMonitor : IProcessMonitor
     {
         Dictionary<IPEndPoint, ProcessInfo> processesByEndPoint = new Dictionary<IPEndPoint,ProcessInfo>();
-        Timer timer = new Timer(2000);
+        Timer timer;
         object guard = new object();
         TimeSpan frequency = TimeSpan.FromSeconds(2);
 
         public ProcessMonitor()
         {
-            timer = new Timer(2000);
+            timer = new Timer(frequency.TotalMilliseconds);
             timer.Elapsed += timer_Elapsed;
         }
 

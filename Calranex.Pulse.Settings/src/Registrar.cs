@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Reflection;
 using Unity;
-using Calranex.Pulse;
 
 namespace Calranex.Pulse
 {
@@ -25,8 +24,8 @@ namespace Calranex.Pulse
             if (String.IsNullOrEmpty(Container.Configuration.LogPath))
             {
                 // By default the log sits beside the executing assembly.
-                var executable = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                var logFile = Path.Combine(executable, "CalranexVNIPulse.log");
+                var assemblyFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                var logFile = Path.Combine(assemblyFolder, "CalranexVNIPulse.log");
                 Container.Configuration.LogPath = logFile;
             }
         }

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Xml;
-using Calranex.Pulse;
 
 namespace Calranex.Pulse
 {
@@ -29,8 +28,7 @@ namespace Calranex.Pulse
                 // FileShare.Read lets other readers open the file at the same time.
                 fs = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read);
                 DataContractSerializer serializer = new DataContractSerializer(typeof(UserSettings));
-                UserSettings settings = (UserSettings)serializer.ReadObject(fs);
-                return settings;
+                return (UserSettings)serializer.ReadObject(fs);
             }
             // A missing file gives the defaults; a file that a writer still holds throws, so the
             // caller can try again.

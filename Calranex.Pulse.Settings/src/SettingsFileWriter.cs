@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Runtime.Serialization;
-using Calranex.Pulse;
 
 namespace Calranex.Pulse
 {
@@ -31,7 +30,6 @@ namespace Calranex.Pulse
             {
                 DataContractSerializer serializer = new DataContractSerializer(typeof(UserSettings));
                 serializer.WriteObject(fs, settings);
-                fs.Close();
             }
         }
     }

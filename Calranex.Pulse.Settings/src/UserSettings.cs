@@ -1,5 +1,4 @@
 using System;
-using Calranex.Pulse;
 
 namespace Calranex.Pulse
 {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Microsoft.Win32;
 using System.Reflection;
-using Calranex.Pulse;
 
 namespace Calranex.Pulse
 {

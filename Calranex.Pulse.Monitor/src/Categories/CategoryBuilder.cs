@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Calranex.Pulse.Data;
-using Calranex.Pulse.Categories;
 using System.Net;
 using System.ServiceModel;
 using Calranex.Pulse.Extensions;
@@ -45,7 +44,7 @@ namespace Calranex.Pulse.Categories
             // no cache everything is requested.
             DateTime lastUpdated = (store.LastUpdated ?? DateTime.MinValue);
 
-            IEnumerable<DataCategory> dataCategories = new DataCategory[0]; ;
+            IEnumerable<DataCategory> dataCategories = new DataCategory[0];
 
             try
             {
@@ -76,8 +75,7 @@ namespace Calranex.Pulse.Categories
                 store.Save(dataCategories);
             }
 
-            IEnumerable<IPacketCategory> categories = CreateCategories(dataCategories);
-            return categories;
+            return CreateCategories(dataCategories);
         }
 
         #endregion

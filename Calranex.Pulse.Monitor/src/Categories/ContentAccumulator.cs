@@ -97,12 +97,10 @@ namespace Calranex.Pulse.Categories
           sessions.Remove(s.Key);
         }
 
-        var results = sessionsReadyForDeletion.SelectMany(s => s.Results).ForEach(r =>
+        return sessionsReadyForDeletion.SelectMany(s => s.Results).ForEach(r =>
         {
           r.Category = categoryType;
         });
-
-        return results;
       }
     }
 

@@ -13,7 +13,7 @@ namespace Calranex.Pulse.Extensions
         public static string ToCommaSeparatedString(this IEnumerable<string> source)
         {
             StringBuilder builder = new StringBuilder();
-            string[] sourceArray = source.ToArray<string>();
+            string[] sourceArray = source.ToArray();
             for (int i = 0; i < sourceArray.Length; i++)
             {
                 if (i > 0)
